@@ -147,7 +147,7 @@ namespace EmdeonECS2
 
 				// The abort file is checked only once, after login succeeds, and stops the run
 				// before any upload or report request.
-				if(File.Exists(WEB_ECS_ABORT_FILE))
+				if(FileExists(WEB_ECS_ABORT_FILE))
 				{
 					WriteCaptureFile(" User Selected Abort!  Exiting Process",0);
 					WriteErrorFile(" User Selected Abort! During " + sLastActivityMessage + ", Exiting Process" ,0);
@@ -338,7 +338,7 @@ namespace EmdeonECS2
 			
 			string sLine = null;
 
-			if (System.IO.File.Exists(EMDEON_ERROR_FILE))
+			if (FileExists(EMDEON_ERROR_FILE))
 			{
 				StreamReader srError = new StreamReader(EMDEON_ERROR_FILE);
 				sLine = srError.ReadToEnd();
@@ -369,7 +369,7 @@ namespace EmdeonECS2
 				// An existing activity file is never rewritten, but sLastActivityMessage is still
 				// updated so the abort message can name the current step. Any failure is swallowed
 				// after a one-second pause.
-				if(!System.IO.File.Exists(WEB_ECS_ACTIVITY_FILE))
+				if(!FileExists(WEB_ECS_ACTIVITY_FILE))
 				{
 					XmlTextWriter wrActivityFile =
 						new XmlTextWriter(WEB_ECS_ACTIVITY_FILE, null);
@@ -385,6 +385,15 @@ namespace EmdeonECS2
 			}
 		}
 		#endregion Method WriteActivityFile
+
+		#region Method FileExists
+		// Under Mono, MONO_IOMAP maps the backslashes of these paths when a file is opened but
+		// not when File.Exists looks for it, so the check is made with the local separator.
+		private static bool FileExists(string sPath)
+		{
+			return File.Exists(sPath.Replace('\\', Path.DirectorySeparatorChar));
+		}
+		#endregion Method FileExists
 
 		#region Method WriteDoneFile
 		private static void WriteDoneFile()
