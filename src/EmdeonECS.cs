@@ -401,6 +401,7 @@ namespace EmdeonECS2
 			StreamWriter wrDone =
 				new StreamWriter(ECS_DONE_FILE);
 			wrDone.Write("Done");
+			wrDone.Close();
 		}
 		#endregion Method WriteDoneFile
 
@@ -512,6 +513,7 @@ namespace EmdeonECS2
 		static void Main() 
 		{
 			EmdeonECS emdeonECS = new EmdeonECS();
+			WriteDoneFile();
 		}
 		#endregion Main
 
