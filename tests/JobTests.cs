@@ -127,8 +127,9 @@ namespace EmdeonECS2.Tests
 		{
 			SetProxy(1, "localhost:" + ClosedPort());
 			string ecs = Run();
-			Assert.Equal(new[] { "1", "9" }, Errors(ecs).Select(e => e.Substring(0, e.IndexOf(':'))));
-			Assert.All(Errors(ecs), e => Assert.Contains("Exception Error: Authentication Exception", e));
+			string[] errors = Errors(ecs);
+			Assert.Equal(new[] { "1", "9" }, errors.Select(e => e.Substring(0, e.IndexOf(':'))));
+			Assert.All(errors, e => Assert.Contains("Exception Error: Authentication Exception", e));
 			Assert.Equal("Done", Read(ecs, "webecsdone.ccs"));
 		}
 
