@@ -155,6 +155,7 @@ namespace EmdeonECS2
 				}
 
 				sUploadFilename = null;
+				int iErrorCode = 0;
 				// Only the first CLAIM.ZIP found in the upload folder is sent, because
 				// iFileCounter is still 0 at this point.
 				if(fiFiles.Length != 0)
@@ -169,7 +170,6 @@ namespace EmdeonECS2
 					// The zip is sent to PutFile as Base64 text.
 					string sUploadFileContents = Convert.ToBase64String(fullbyte);
 					fs.Close();
-					int iErrorCode = 0;
 
 					WriteCaptureFile("Sending ECS Claims ",0);
 					WriteActivityFile("Sending ECS Claims ");
@@ -239,9 +239,9 @@ namespace EmdeonECS2
 						"Emdeon ECS WebEcs Receive Finished Successfully",0);
 					WriteActivityFile("Emdeon ECS WebEcs Receive Finished Successfully");
 					
-					// The claim file is deleted only when the report request succeeds. Whether the
-					// upload succeeded does not affect this.
-					if(iFileCounter < fiFiles.Length)
+					// The claim file is deleted only when both the upload and the report request
+					// succeed, so a refused claim file is sent again on the next run.
+					if(iErrorCode == 0 && iFileCounter < fiFiles.Length)
 					{
 						fiFiles[iFileCounter].Delete();
 					}

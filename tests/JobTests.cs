@@ -101,6 +101,13 @@ namespace EmdeonECS2.Tests
 			Assert.Equal(new[] { "21: The file is not a zip archive", "30: The file is not a zip archiveNo MCD reports waiting" }, Errors(ecs));
 			Assert.True(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Upload", "CLAIM.ZIP")));
 			Assert.False(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Download", "Response.RPT")));
+
+			// Reports that come after a refused upload leave the claim file to be sent again.
+			Directory.CreateDirectory(Path.Combine(data, "acme", "reports", "MCD"));
+			File.WriteAllText(Path.Combine(data, "acme", "reports", "MCD", "r1.835"), "ISA*00*report");
+			ecs = Run(claim: new byte[] { 1, 2, 3 });
+			Assert.True(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Download", "ClaimsResponse.zip")));
+			Assert.True(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Upload", "CLAIM.ZIP")));
 		}
 
 		[Fact] // J5
