@@ -174,11 +174,19 @@ namespace EmdeonECS2
 					WriteCaptureFile("Sending ECS Claims ",0);
 					WriteActivityFile("Sending ECS Claims ");
 
-					itsreturn = itsws.PutFile(
-						sUserID,
-						sPassword,
-						sMessageType,
-						sUploadFileContents);
+					try
+					{
+						itsreturn = itsws.PutFile(
+							sUserID,
+							sPassword,
+							sMessageType,
+							sUploadFileContents);
+					}
+					catch (Exception exception)
+					{
+						WriteExceptionError("PutFile Exception: ",exception);
+						return;
+					}
 					iErrorCode = itsreturn.ErrorCode;
 					if(iErrorCode == 0)
 					{
@@ -217,7 +225,15 @@ namespace EmdeonECS2
 				WriteCaptureFile("Requesting Reports", 0);
 				WriteActivityFile("Requesting Reports");
 
-                itsreturn = itsws.GetFile(sUserID,sPassword,sMessageType);
+				try
+				{
+					itsreturn = itsws.GetFile(sUserID,sPassword,sMessageType);
+				}
+				catch (Exception exception)
+				{
+					WriteExceptionError("GetFile Exception: ",exception);
+					return;
+				}
 
 				if (itsreturn.ErrorCode == 0)
 				{

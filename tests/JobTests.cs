@@ -138,6 +138,22 @@ namespace EmdeonECS2.Tests
 			Assert.Equal(new[] { "1", "9" }, errors.Select(e => e.Substring(0, e.IndexOf(':'))));
 			Assert.All(errors, e => Assert.Contains("Exception Error: Authentication Exception", e));
 			Assert.Equal("Done", Read(ecs, "webecsdone.ccs"));
+
+			// The service fails during the upload: it cannot store the claim file.
+			SetProxy(1, "localhost:" + Port(standIn));
+			File.WriteAllText(Path.Combine(data, "acme", "received"), "");
+			ecs = Run(claim: Zip("claim.txt", "ISA*00"));
+			Assert.All(Errors(ecs), e => Assert.Contains("Exception Error: PutFile Exception", e));
+			Assert.Equal("Done", Read(ecs, "webecsdone.ccs"));
+			Assert.True(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Upload", "CLAIM.ZIP")));
+
+			// The service fails during the report request: a waiting report cannot be read.
+			File.Delete(Path.Combine(data, "acme", "received"));
+			Directory.CreateDirectory(Path.Combine(data, "acme", "reports", "MCD"));
+			Process.Start("ln", "-s /nonexistent " + Path.Combine(data, "acme", "reports", "MCD", "r1.835")).WaitForExit();
+			ecs = Run(claim: Zip("claim.txt", "ISA*00"));
+			Assert.All(Errors(ecs), e => Assert.Contains("Exception Error: GetFile Exception", e));
+			Assert.Equal("Done", Read(ecs, "webecsdone.ccs"));
 		}
 
 		// Runs the program in a new working folder and returns its c:/norrimex/ecs folder.
