@@ -519,6 +519,7 @@ namespace EmdeonECS2
 					}
 				}
 			}
+			rd.Close();
 
             WriteCaptureFile ("Connecting with URL '" + sURL + "'", 0);
 		}
