@@ -47,7 +47,7 @@ namespace EmdeonECS2.Tests
 			SetProxy(oldEnable, oldServer);
 		}
 
-		[Fact] // J1
+		[Fact]
 		public void RunModeOneUsesCertificationHostAndMessageType()
 		{
 			string ecs = Run(claim: Zip("claim.txt", "ISA*00"), runMode: "1");
@@ -55,7 +55,7 @@ namespace EmdeonECS2.Tests
 			Assert.Single(Directory.GetFiles(Path.Combine(data, "acme", "received", "MCT")));
 		}
 
-		[Fact] // J2, J7
+		[Fact]
 		public void WrongPasswordIsRefused()
 		{
 			string ecs = Run(claim: Zip("claim.txt", "ISA*00"), password: "wrong");
@@ -65,7 +65,7 @@ namespace EmdeonECS2.Tests
 			Assert.False(Directory.Exists(Path.Combine(data, "acme", "received")));
 		}
 
-		[Fact] // J2, J3, J4, J6, J7
+		[Fact]
 		public void ClaimIsSentAndReportsAreReceived()
 		{
 			byte[] claim = Zip("claim.txt", "ISA*00*claim");
@@ -92,7 +92,7 @@ namespace EmdeonECS2.Tests
 			Assert.Equal("Done", Read(ecs, "webecsdone.ccs"));
 		}
 
-		[Fact] // J3, J4: an upload that is no zip, then no reports waiting
+		[Fact] // an upload that is no zip, then no reports waiting
 		public void RefusedUploadAndMissingReportsAreReported()
 		{
 			string ecs = Run(claim: new byte[] { 1, 2, 3 });
@@ -110,7 +110,7 @@ namespace EmdeonECS2.Tests
 			Assert.True(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Upload", "CLAIM.ZIP")));
 		}
 
-		[Fact] // J5
+		[Fact]
 		public void AbortFileStopsTheRunBeforeUpload()
 		{
 			string ecs = Run(claim: Zip("claim.txt", "ISA*00"), abort: true);
@@ -119,7 +119,7 @@ namespace EmdeonECS2.Tests
 			Assert.True(File.Exists(Path.Combine(ecs, "EmdeonECS2", "Upload", "CLAIM.ZIP")));
 		}
 
-		[Fact] // J6: no proxy set, so the call does not reach the stand-in
+		[Fact] // no proxy set, so the call does not reach the stand-in
 		public void NoProxySetGoesDirect()
 		{
 			SetProxy(0, "localhost:" + Port(standIn));
@@ -129,7 +129,7 @@ namespace EmdeonECS2.Tests
 			Assert.DoesNotContain("Login/Password Accepted", capture);
 		}
 
-		[Fact] // J8
+		[Fact]
 		public void UnreachableServiceGivesExceptionEntries()
 		{
 			SetProxy(1, "localhost:" + ClosedPort());
@@ -259,7 +259,7 @@ namespace EmdeonECS2.Tests
 
 	public class HelperTests
 	{
-		[Fact] // J9
+		[Fact]
 		public void ReadFullyGivesTheFileExactly()
 		{
 			byte[] bytes = new byte[40000];
@@ -277,7 +277,7 @@ namespace EmdeonECS2.Tests
 			}
 		}
 
-		[Fact] // J9
+		[Fact]
 		public void TextSurvivesStringToByteArrayThenByteArrayToString()
 		{
 			string text = "Claim Ω für 835";
