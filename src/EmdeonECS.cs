@@ -428,8 +428,7 @@ namespace EmdeonECS2
             
             if (fiFiles != null && fiFiles.Length > 0)
 			{
-				FileInfo fi = fiFiles.GetValue(0) as FileInfo;
-				sUploadFile = fi.FullName;
+				sUploadFile = fiFiles[0].FullName;
 				sUploadFilename = sUploadFile;
 				WriteCaptureFile(" File Name: " + sUploadFilename,0);
 			}
