@@ -193,10 +193,9 @@ namespace EmdeonECS2
 						WriteCaptureFile("Response Received, Putting out Response File",0);
 						WriteActivityFile("Response Received, Putting out Response File");
 						
-						string responseFilePath = @"c:\norrimex\ecs\EmdeonECS2\Download\Response.RPT";
 						StreamWriter swResponse =
 							new StreamWriter(
-							responseFilePath);
+							@"c:\norrimex\ecs\EmdeonECS2\Download\Response.RPT");
 
 						swResponse.Write(itsreturn.Response);
 						swResponse.Close();
