@@ -646,25 +646,25 @@ namespace EmdeonECS2
 		
 		public void QueryProxy(ref string sProxy)
 		{
-			InternetSettingsReader xTest = new InternetSettingsReader();
-			InternetSettingsReader.PerConnFlags f = xTest.ConnectionType;
+			InternetSettingsReader settingsReader = new InternetSettingsReader();
+			InternetSettingsReader.PerConnFlags connectionType = settingsReader.ConnectionType;
 
-			WriteCaptureFile("Connection Type: " +f,0);
+			WriteCaptureFile("Connection Type: " +connectionType,0);
 
 			// The flags are compared as text, so a combined value whose name includes
 			// PROXY_TYPE_PROXY also counts as a proxy connection.
-			if(f.ToString().IndexOf(InternetSettingsReader.PerConnFlags.PROXY_TYPE_PROXY.ToString())>= 0)
+			if(connectionType.ToString().IndexOf(InternetSettingsReader.PerConnFlags.PROXY_TYPE_PROXY.ToString())>= 0)
 			{
-				if(xTest.ProxyAddr.Length > 0)
+				if(settingsReader.ProxyAddr.Length > 0)
 				{
-					sProxy = xTest.ProxyAddr;
+					sProxy = settingsReader.ProxyAddr;
 				}
 
 				// The port is appended only when it is positive, for example "host" with port 8080
 				// becomes "host:8080".
-				if(xTest.ProxyPort > 0)
+				if(settingsReader.ProxyPort > 0)
 				{
-					sProxy += ":" + xTest.ProxyPort;
+					sProxy += ":" + settingsReader.ProxyPort;
 				}
 				WriteCaptureFile("Setting Proxy: " +sProxy,0);
 			}
